@@ -1,0 +1,19 @@
+namespace Microsoft.MSEC.DataContract
+{
+    public enum AttackSurfaceCategory
+    {
+        Clsid,
+        Process,
+        RPCInterface,
+        Binary,
+        Registry,
+        IID,
+        Moniker,
+        OperatingSystem,
+        Tool,
+        ToolConfiguration,
+        FileRegistration,
+        RuntimeObject,
+        Unknown = 100
+    }
+}
