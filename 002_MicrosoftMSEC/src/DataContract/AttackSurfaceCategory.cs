@@ -14,6 +14,9 @@ namespace Microsoft.MSEC.DataContract
         ToolConfiguration,
         FileRegistration,
         RuntimeObject,
+        External,
+        COM,
+        File,
         Unknown = 100
     }
 }
