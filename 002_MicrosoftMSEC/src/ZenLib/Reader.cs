@@ -97,11 +97,16 @@ namespace Microsoft.MSEC.ZenLib
                                     {
                                         try
                                         {
-                                            // Guids are the only value types To support nullable guids deserialization.
+                                            // Guids and enums are read from their text, the other value types through ReadContentAs.
                                             if (property.PropertyType.GetGenericArguments()[0].FullName == "System.Guid")
                                             {
                                                 property.SetValue(instance, new Guid(reader.ReadContentAsString()), null);
 
+                                            }
+                                            else if (property.PropertyType.GetGenericArguments()[0].IsEnum)
+                                            {
+                                                // Enums are written by member name, as in the non-nullable case above.
+                                                property.SetValue(instance, Enum.Parse(property.PropertyType.GetGenericArguments()[0], reader.ReadContentAsString()), null);
                                             }
                                             else
                                             {
@@ -629,7 +634,7 @@ namespace Microsoft.MSEC.ZenLib
 
             // Obtain a directory listing and search for our RED assemblies
             string path = Assembly.GetAssembly(typeof(RED)).CodeBase;
-            path = path.StartsWith("file:///") ? path.Substring(8) : Assembly.GetAssembly(typeof(RED)).Location;
+            path = path.StartsWith("file:///") ? new Uri(path).LocalPath : Assembly.GetAssembly(typeof(RED)).Location;
             ArrayList assembliesList = new ArrayList();
             assembliesList.AddRange(new FileInfo(path).Directory.GetFiles("*.dll", searchOption));
             assembliesList.AddRange(new FileInfo(path).Directory.GetFiles("*.exe", searchOption));
