@@ -60,7 +60,7 @@ namespace Microsoft.MSEC.BinScope.Plugins {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to  (Compiler and linker must be version {0} or greater..  Native [{2}] and Managed [{3}] modules must be built with a version greater than or equal to {1}.).
+        ///   Looks up a localized string similar to  (Compiler and linker must be version {0} or greater..  Native and Managed modules must be built with a version greater than or equal to {1}.).
         /// </summary>
         internal static string CompilerLinkerMinimumVersion {
             get {
@@ -105,7 +105,7 @@ namespace Microsoft.MSEC.BinScope.Plugins {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Image contains compiled code that is not marked as &quot;Safe Buffers&quot;.
+        ///   Looks up a localized string similar to Image contains compiled code that is not marked as &quot;Safe Buffers&quot; {0}.
         /// </summary>
         internal static string FunctionDeclaredSafebuffers {
             get {
@@ -123,7 +123,7 @@ namespace Microsoft.MSEC.BinScope.Plugins {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Function pointer: {0}. Declaration: {1}. Source code: {2}.
+        ///   Looks up a localized string similar to Function pointer: {0}.
         /// </summary>
         internal static string FunctionPointerFormat {
             get {
@@ -204,7 +204,7 @@ namespace Microsoft.MSEC.BinScope.Plugins {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to One or more VC++ modules doesn&apos;t have information in the debug database about its compilation.
+        ///   Looks up a localized string similar to One or more VC++ modules doesn&apos;t have information in the debug database about its compilation{0}{1}.
         /// </summary>
         internal static string InsufficientCompilandInfo {
             get {
@@ -213,7 +213,7 @@ namespace Microsoft.MSEC.BinScope.Plugins {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to One or more modules is missing debugging information so its compilation status is unverifiable. If you have this information in a .PDB file and are having problems having it read, please email: &lt;&lt;BINSCOPE TEAM EMAIL&gt;&gt;.
+        ///   Looks up a localized string similar to One or more modules is missing debugging information so its compilation status is unverifiable. If you have this information in a .PDB file and are having problems having it read, please email: &lt;&lt;BINSCOPE TEAM EMAIL&gt;&gt;{0}{1}.
         /// </summary>
         internal static string InsufficientDebugInfo {
             get {
@@ -285,7 +285,7 @@ namespace Microsoft.MSEC.BinScope.Plugins {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to One or more modules were compiled without function level optimization turned on (fix with /Ox, /O2 or /Og) (SDL required).
+        ///   Looks up a localized string similar to One or more modules were compiled without function level optimization turned on (fix with /Ox, /O2 or /Og) (SDL required) {0}.
         /// </summary>
         internal static string NonOptimizedFunctions {
             get {

@@ -159,11 +159,12 @@ namespace Microsoft.MSEC.BinScope.Plugins
                     }
                     int? warningLevel = objMod.WarningLevel;
 
-                    // A module with no recorded warning level only raises the compiland-info flag.
-                    // It is never listed by name, so that message's module list stays empty.
+                    // A module with no recorded warning level raises the compiland-info flag and is
+                    // listed by name in that message.
                     if (warningLevel == null)
                     {
                         // Could happen on a fixupped Debug build
+                        noCompilandInfo.Append(objMod.ToString()).Append(Environment.NewLine);
                         bFoundInsufficientCompilandInfo = true;
                         continue;
                     }
