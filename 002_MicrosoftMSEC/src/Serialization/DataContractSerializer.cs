@@ -251,6 +251,13 @@ namespace Microsoft.MSEC.Serialization
                             // it.
                             writer.WriteString(obj.ToString());
                         }
+                        else if (obj is XmlQualifiedName && ((XmlQualifiedName)obj).Namespace.Length != 0)
+                        {
+                            // A qualified name is written with a prefix for its namespace declared on
+                            // its own element, because WriteValue needs one in scope.
+                            writer.WriteAttributeString("xmlns", "q", null, ((XmlQualifiedName)obj).Namespace);
+                            writer.WriteValue(obj);
+                        }
                         else
                         {
                             writer.WriteValue(obj);

@@ -74,8 +74,8 @@ namespace Microsoft.MSEC.ZenLib
                             {
                                 PropertyInfo property = keys[reader.Name];
 
-                                // Handle scenarios where value types and string properties have to be read.
-                                if (property.PropertyType.IsValueType || property.PropertyType == typeof(string) || property.PropertyType.IsEnum)
+                                // Handle scenarios where value types, string and qualified name properties have to be read.
+                                if (property.PropertyType.IsValueType || property.PropertyType == typeof(string) || property.PropertyType.IsEnum || property.PropertyType == typeof(XmlQualifiedName))
                                 {
                                     reader.Read();
                                     if (!property.PropertyType.IsGenericType)
