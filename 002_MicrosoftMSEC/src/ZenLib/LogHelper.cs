@@ -370,10 +370,11 @@ namespace Microsoft.MSEC.ZenLib
                     lock (itemsClosed)
                     {
                         // An items element that is still open is closed before the root, so the
-                        // file ends well-formed.
+                        // file ends well-formed, and the next log opens its own.
                         if (!(bool)itemsClosed)
                         {
                             Logger.CloseTag("items", _red);
+                            itemsClosed = true;
                         }
                     }
 
