@@ -48,6 +48,7 @@ namespace Security.Tests.Red
                     BreakpointCategory = BreakpointCategory.Perimeter
                 }
             };
+            ProcessWithNXDisabled nx = new ProcessWithNXDisabled("svc.exe") { Key = "svc.exe", Result = "FAIL", Details = "NXPageEnabled: NO" };
             TemplateFile template = new TemplateFile { ExtensionData = new ExtensionDataObject() };
             template.ExtensionData.dictionary.Add("path", "a.bin");
             FileFuzzingSummaries summaries = new FileFuzzingSummaries { Generation = true, LogFilename = "run.log" };
@@ -56,7 +57,7 @@ namespace Security.Tests.Red
             string path = LogHelper.Create("report", dir, false);
             LogHelper.Serialize(new RunSettings { ToolName = "report", ToolVersion = "1.0" });
             LogHelper.OpenItems();
-            foreach (Item item in new Item[] { formatted, entryPoint, soap, rpc, file })
+            foreach (Item item in new Item[] { formatted, entryPoint, soap, rpc, file, nx })
             {
                 LogHelper.Serialize(item);
             }
@@ -66,7 +67,7 @@ namespace Security.Tests.Red
 
             RED red = Reader.GetRed(path);
 
-            Assert.Equal(5, red.Items.Count);
+            Assert.Equal(6, red.Items.Count);
             XRayFormattedCheck formattedBack = Assert.IsType<XRayFormattedCheck>(red.Items[0]);
             Assert.Equal(formatted, formattedBack);
             Assert.Equal(IssueSeverity.Required, formattedBack.Severity);
@@ -95,6 +96,11 @@ namespace Security.Tests.Red
             Assert.Equal(new[] { "a.bin", "b.bin" }, fileBack.Detail.TemplateFiles);
             Assert.Equal(BreakpointCategory.Perimeter, fileBack.Detail.BreakpointCategory);
             Assert.Equal("c0000409", fileBack.DebugEventInfo.ExtensionData.dictionary["exceptionCode"]);
+
+            ProcessWithNXDisabled nxBack = Assert.IsType<ProcessWithNXDisabled>(red.Items[5]);
+            Assert.Equal("svc.exe has the NX setting disabled.", nxBack.Title);
+            Assert.Equal("svc.exe", nxBack.Key);
+            Assert.Equal("NXPageEnabled: NO", nxBack.Details);
 
             FileFuzzingSummaries summariesBack = Assert.IsType<FileFuzzingSummaries>(red.Summaries);
             Assert.True(summariesBack.Generation);

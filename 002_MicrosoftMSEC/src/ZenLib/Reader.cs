@@ -6,6 +6,7 @@ namespace Microsoft.MSEC.ZenLib
     using System.Diagnostics.CodeAnalysis;
     using System.IO;
     using System.Reflection;
+    using System.Runtime.CompilerServices;
     using System.Xml;
     using Microsoft.MSEC.DataContract;
     using Microsoft.MSEC.Serialization;
@@ -301,7 +302,8 @@ namespace Microsoft.MSEC.ZenLib
         /// <returns>A type read from the XML.</returns>
         private static object GetObject(XmlReader reader, Type type)
         {
-            return ReadObject(reader, Activator.CreateInstance(type));
+            // A contract without a parameterless constructor is filled from the XML alone.
+            return ReadObject(reader, type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : RuntimeHelpers.GetUninitializedObject(type));
         }
 
         /// <summary>
