@@ -75,7 +75,17 @@ namespace CheckRunner
                 {
                     checkSettings = new Dictionary<string, string>();
                 }
-                if (!check.Initialize(checkSettings))
+                bool initialized;
+                try
+                {
+                    initialized = check.Initialize(checkSettings);
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("{0} did not initialize: {1}", name, e.Message);
+                    return 1;
+                }
+                if (!initialized)
                 {
                     Console.Error.WriteLine("{0} did not initialize", name);
                     return 1;

@@ -35,6 +35,13 @@ namespace Security.Tests.Checks
 
             string named = Output("--check", "CompilerVersionCheck", "--check", "FourGbCheck", "--setting", "CompilerVersionCheck:mylib.lib,c=15.0.0.0", path);
             Assert.Equal(path + "\n  Compiler version check: Success\n  >4GB Base Address check: does not apply\n", named);
+
+            TextWriter console = Console.Error;
+            StringWriter error = new StringWriter();
+            Console.SetError(error);
+            int exitCode = CheckRunner.Program.Main(new[] { "--check", "CompilerVersionCheck", "--setting", "CompilerVersionCheck:rsa32.lib,c=not-a-version", path });
+            Console.SetError(console);
+            Assert.Equal("1 CompilerVersionCheck did not initialize: Unable to parse the lib version allow-list: Version string portion was too short or too long. (Parameter 'input')\n", exitCode + " " + error);
         }
     }
 }
