@@ -6,6 +6,7 @@ using System.IO;
 using ManagedMD;
 using Microsoft.MSEC.BinaryAnalysis;
 using Microsoft.MSEC.BinScope.Plugins;
+using System.Web;
 namespace Microsoft.MSEC.BinScope.Plugins
 {
     /// <summary>
@@ -148,14 +149,16 @@ namespace Microsoft.MSEC.BinScope.Plugins
             }
 
             // A version failure overrides an earlier PluginError. Both entries use the Exception
-            // key, so if both occur, Add throws on the duplicate key.
+            // key, so if both occur, the version failure follows the earlier message.
             if (!bResult)
             {
                 result = CheckResult.Failure;
                 String s = String.Format(CommonChecksResources.CompilerLinkerMinimumVersion,
                                               minCompilerBuild,
                                               minLinkerBuild);
-                additionalInfo.Add(CommonChecksResources.Exception, s + Environment.NewLine + extendedExceptionInfo.ToString());
+                object earlier;
+                additionalInfo.TryGetValue(CommonChecksResources.Exception, out earlier);
+                additionalInfo[CommonChecksResources.Exception] = (earlier == null ? "" : earlier + Environment.NewLine) + s + Environment.NewLine + HttpUtility.HtmlEncode(extendedExceptionInfo.ToString());
             }
             return result;
         }

@@ -244,7 +244,7 @@ namespace Microsoft.MSEC.BinScope.Plugins
             else if (bFoundUndercompiled && result != CheckResult.PluginError)
             {
                 result = CheckResult.Failure;
-                additionalInfo.Add(CommonChecksResources.ModulesWithInsufficientWarningLevel, noWarningOrOptimInfo.ToString());
+                additionalInfo.Add(CommonChecksResources.ModulesWithInsufficientWarningLevel, HttpUtility.HtmlEncode(noWarningOrOptimInfo.ToString()));
             }
 
             return result;

@@ -138,7 +138,7 @@ namespace Microsoft.MSEC.BinScope.Plugins
 			else if ((!res) && (result != CheckResult.UnableToVerify))
 			{
 				result = CheckResult.Fail;
-				additionalInfo.Add(CommonChecksResources.ModulesWithoutGS, message.ToString());
+				additionalInfo.Add(CommonChecksResources.ModulesWithoutGS, HttpUtility.HtmlEncode(message.ToString()));
 			}
 			return result;
 		}

@@ -118,9 +118,9 @@ namespace Microsoft.MSEC.BinScope.Plugins
 						res = CheckResult.UnableToVerify;
 						additionalInfo.Add(CommonChecksResources.Exception, x.Message);
 					}
-					// Even after a second debug-info error, an image with no executable
-					// contributions found is reported as Pass.
-					if (!hasExecutableCode) 
+					// An image with no executable contributions found is reported as Pass,
+					// unless the debug information could not be read.
+					if (!hasExecutableCode && res != CheckResult.UnableToVerify) 
 					{
 						res = CheckResult.Pass;
 						additionalInfo.Add(CommonChecksResources.Information, CommonChecksResources.NoExecutableCode);

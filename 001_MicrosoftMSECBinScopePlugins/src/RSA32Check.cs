@@ -56,9 +56,9 @@ namespace Microsoft.MSEC.BinScope.Plugins
 				foreach (ObjectModule mod in di.ObjectModules)
 				{
 					// The match is on the suffix, ignoring case, so any library path ending in
-					// rsa32.lib matches. The first match stops the scan and only one note is
+					// rsa32.lib or rsa32k.lib matches. The first match stops the scan and only one note is
 					// added.
-					if (mod.Lib.EndsWith("rsa32.lib", StringComparison.OrdinalIgnoreCase))
+					if (mod.Lib.EndsWith("rsa32.lib", StringComparison.OrdinalIgnoreCase) || mod.Lib.EndsWith("rsa32k.lib", StringComparison.OrdinalIgnoreCase))
 					{
 						res = CheckResult.Fail;
 						additionalInfo.Add(CommonChecksResources.Information, CommonChecksResources.RSA32Present);

@@ -43,8 +43,8 @@ namespace Security.Tests.Checks
         [Fact]
         public void CompilerVersionCheckFailsAnOldCompiler()
         {
-            string report = Run(new CompilerVersionCheck(), Module(1, "old.obj", "language=\"C\" compilerVersion=\"15.0.0.0\" frontEndVersion=\"16.10.30716.24\""), CheckResult.Failure);
-            Assert.Equal("Exception= (Compiler and linker must be version 16.10.30716.24 or greater..  Native and Managed modules must be built with a version greater than or equal to 10.10.30716.24.)\n  old.obj: C build version: 15.0.0.0, frontend build version: 16.10.30716.24; \n", report);
+            string report = Run(new CompilerVersionCheck(), Module(1, "old&lt;1&gt;.obj", "language=\"C\" compilerVersion=\"15.0.0.0\" frontEndVersion=\"16.10.30716.24\""), CheckResult.Failure);
+            Assert.Equal("Exception= (Compiler and linker must be version 16.10.30716.24 or greater..  Native and Managed modules must be built with a version greater than or equal to 10.10.30716.24.)\n  old&lt;1&gt;.obj: C build version: 15.0.0.0, frontend build version: 16.10.30716.24; \n", report);
         }
 
         [Fact]
@@ -69,11 +69,11 @@ namespace Security.Tests.Checks
         public void CompilerWarningsCheckFailsALowLevelAndADisabledRequiredWarning()
         {
             string report = Run(new CompilerWarningsCheck(),
-                Module(1, "low.obj", "language=\"C\" " + Msc + " warningLevel=\"2\"") +
+                Module(1, "low&amp;.obj", "language=\"C\" " + Msc + " warningLevel=\"2\"") +
                 Module(2, "quiet.obj", "language=\"CXX\" " + Msc + " warningLevel=\"4\" disabledWarnings=\"4996 4710\"") +
                 Module(3, "ok.obj", "language=\"C\" " + Msc + " warningLevel=\"3\" disabledWarnings=\"4710\"") +
                 Module(4, "other.obj", "language=\"C\" compiler=\"Other\" warningLevel=\"1\""), CheckResult.Failure);
-            Assert.Equal("One or more modules were not compiled with a high enough warning level (fix with /W3 or /W4 compiler option)=low.obj[effective warning level: 2 (should be 3 or 4)]\nquiet.obj [Explicitly disabled warnings:4996;] \n", report);
+            Assert.Equal("One or more modules were not compiled with a high enough warning level (fix with /W3 or /W4 compiler option)=low&amp;.obj[effective warning level: 2 (should be 3 or 4)]\nquiet.obj [Explicitly disabled warnings:4996;] \n", report);
         }
 
         [Fact]
@@ -118,12 +118,12 @@ namespace Security.Tests.Checks
         public void GSCheckFailsAModuleWithoutGS()
         {
             string report = Run(new GSCheck(),
-                Module(1, "nogs.obj", "language=\"C\" " + Msc + " securityChecks=\"false\"") +
+                Module(1, "nogs&lt;1&gt;.obj", "language=\"C\" " + Msc + " securityChecks=\"false\"") +
                 Module(2, "gs.obj", "language=\"CXX\" " + Msc + " securityChecks=\"true\"") +
                 Module(3, "empty.obj", "language=\"C\" " + Msc, "") +
                 Module(4, "asm.obj", "language=\"Masm\""), CheckResult.Fail);
             Assert.StartsWith("One or more VC++ modules was not compiled with /GS", report);
-            Assert.EndsWith("DLL=nogs.obj\n", report);
+            Assert.EndsWith("DLL=nogs&lt;1&gt;.obj\n", report);
 
             report = Run(new GSCheck(), Module(1, "asm.obj", "language=\"Masm\"") + "<contrib module=\"1\" executable=\"true\"/>", CheckResult.UnableToVerify);
             Assert.EndsWith("\nasm.obj\n", report);
@@ -179,7 +179,8 @@ namespace Security.Tests.Checks
         {
             Assert.Equal("Information=RSA with a strength of < 2048 bits detected (fail)", Run(new RSA32Check(),
                 Module(1, "a.obj", "lib=\"C:\\sdk\\RSA32.LIB\" language=\"C\"") + Module(2, "b.obj", "lib=\"c:\\sdk\\rsa32.lib\" language=\"C\""), CheckResult.Fail));
-            Run(new RSA32Check(), Module(1, "a.obj", "language=\"C\"") + Module(2, "b.obj", "lib=\"rsa32k.lib\" language=\"C\""), CheckResult.Pass);
+            Run(new RSA32Check(), Module(1, "a.obj", "language=\"C\""), CheckResult.Pass);
+            Run(new RSA32Check(), Module(1, "a.obj", "language=\"C\"") + Module(2, "b.obj", "lib=\"lib/RSA32k.lib\" language=\"C\""), CheckResult.Fail);
         }
     }
 }
