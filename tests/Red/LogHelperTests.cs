@@ -71,6 +71,12 @@ namespace Security.Tests.Red
 
             string text = File.ReadAllText(path);
             Assert.Equal("<?xml-stylesheet type=\"text/xsl\" href=\"red.xsl\"?>" + Environment.NewLine + "<RED><version>1.1.0.0000</version><items></items></RED>", text);
+
+            string next = Path.Combine(Path.GetDirectoryName(path), "next.xml");
+            LogHelper.Create(next);
+            LogHelper.OpenItems();
+            LogHelper.Close();
+            Assert.Equal("<RED><version>1.1.0.0000</version><items></items></RED>", File.ReadAllText(next));
         }
 
         [Fact]

@@ -42,6 +42,8 @@ namespace Security.Tests.Red
             Assert.Equal("r1", detail.Element("reproFile").Value);
             Assert.Equal(new[] { "r1", "r2" }, detail.Element("reproFiles").Elements("String").Select(e => e.Value));
             Assert.Equal("User", detail.Element("breakpointCategory").Value);
+            check.Detail.BreakpointCategory = (BreakpointCategory)9;
+            Assert.Equal("9", XDocument.Parse(Logger.GetLog(check)).Root.Element("detail").Element("breakpointCategory").Value);
             Assert.Equal("FileFuzzingCheck", XElement.Parse(written).Element("type").Value);
         }
 

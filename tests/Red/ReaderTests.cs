@@ -3,11 +3,25 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using Microsoft.MSEC.DataContract;
+using Microsoft.MSEC.Serialization;
 using Microsoft.MSEC.ZenLib;
 using Xunit;
 
 namespace Security.Tests.Red
 {
+    /// <summary>
+    /// An item a program defines, kept as one instance per key while a file is read.
+    /// </summary>
+    [DataContract(Name = "item", IsReference = true)]
+    public class KeyedItem : Item
+    {
+        [DataMember(Name = "id", IsKey = true)]
+        public string Id { get; set; }
+
+        [DataMember(Name = "note")]
+        public string Note { get; set; }
+    }
+
     public class ReaderTests
     {
         /// <summary>
@@ -72,6 +86,22 @@ namespace Security.Tests.Red
             Assert.EndsWith("other.xml is not in RED format", Assert.Throws<ApplicationException>(() => Reader.GetRed(Path.Combine(dir, "other.xml"))).Message);
             Assert.EndsWith("text.xml is not in xml format", Assert.Throws<ApplicationException>(() => Reader.GetRed(Path.Combine(dir, "text.xml"))).Message);
             Assert.Equal(REDMode.Write, RED.Mode);
+        }
+
+        [Fact]
+        public void AnItemIsTypedOnlyAsAnItemAndAReferenceItemFromItsOwnFile()
+        {
+            Item mislabeled = Reader.GetRedFromXml(WrittenRed().Replace("<type>Check</type>", "<type>RED</type>")).Items[0];
+            Assert.Equal(typeof(Item), mislabeled.GetType());
+            Assert.Equal("RED", mislabeled.Type);
+
+            foreach (string note in new[] { "first", "second" })
+            {
+                RED red = new RED();
+                red.RunSettings.ToolVersion = "1";
+                red.Items.Add(new KeyedItem { Id = "k", Note = note });
+                Assert.Equal(note, Assert.IsType<KeyedItem>(Reader.GetRedFromXml(Logger.GetLog(red)).Items[0]).Note);
+            }
         }
 
         [Fact]

@@ -242,8 +242,9 @@ namespace Microsoft.MSEC.Serialization
                         writer.WriteStartElement(Name);
                         if (obj.GetType().IsEnum)
                         {
-                            // Enums are written by member name, not by numeric value.
-                            writer.WriteValue(Enum.GetName(obj.GetType(), obj));
+                            // Enums are written by member name; a combined or undefined value as
+                            // Enum.Parse reads it back.
+                            writer.WriteValue(obj.ToString());
                         }
                         else if (obj.GetType().IsValueType && obj.GetType().FullName == "System.Guid")
                         {

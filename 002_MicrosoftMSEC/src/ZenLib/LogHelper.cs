@@ -12,11 +12,13 @@ namespace Microsoft.MSEC.ZenLib
     public static class LogHelper
     {
         /// <summary>
-        /// These boxed bools are both the lock objects and the open/closed flags. True means that
-        /// no log, or no items element, is currently open.
+        /// These boxed bools are the open/closed flags, each guarded by its own lock object. True
+        /// means that no log, or no items element, is currently open.
         /// </summary>
         private static object isClosed = true;
         private static object itemsClosed = true;
+        private static readonly object isClosedLock = new object();
+        private static readonly object itemsClosedLock = new object();
         private static bool _tracing;
         private static Stream _red;
         private static string styleSheetPath = null;
@@ -31,12 +33,15 @@ namespace Microsoft.MSEC.ZenLib
         {
             // Creating the file, writing the header and setting the open flag all happen under one
             // lock, so a concurrent Print sees either no log or a log that already has its header.
-            lock (isClosed)
+            lock (isClosedLock)
             {
                 if (path == null)
                 {
                     throw new ArgumentNullException("path");
                 }
+
+                // A log still open is finished before the next one takes its place.
+                Close();
 
                 //if it is a directory, generate a file.
                 FileStream fs = null;
@@ -65,11 +70,11 @@ namespace Microsoft.MSEC.ZenLib
                             fs = new FileStream(Path.Combine(path, filename), FileMode.CreateNew, FileAccess.Write);
                         }
                         //if file is already exist, increase the number
-                        catch (IOException e)
+                        catch (IOException)
                         {
                             // Only the "already exists" failure leads to a retry. Any other
                             // IOException propagates to the caller.
-                            if (e.Message.EndsWith("already exists.", StringComparison.OrdinalIgnoreCase))
+                            if (File.Exists(Path.Combine(path, filename)))
                             {
                                 filename = timestamp + "-" + (++appendNumber).ToString(CultureInfo.InvariantCulture) + ".xml";
                                 fs = null;
@@ -191,10 +196,10 @@ namespace Microsoft.MSEC.ZenLib
         /// </summary>
         public static void Print(bool traceable, String format, params object[] args)
         {
-            lock (isClosed)
+            lock (isClosedLock)
             {
                 Console.Out.WriteLine(format, args);
-                lock (itemsClosed)
+                lock (itemsClosedLock)
                 {
                     if (_tracing)
                     {
@@ -218,10 +223,10 @@ namespace Microsoft.MSEC.ZenLib
         /// <param name="message"></param>
         public static void Error(String format, params object[] args)
         {
-            lock (isClosed)
+            lock (isClosedLock)
             {
                 Console.Error.WriteLine(format, args);
-                lock (itemsClosed)
+                lock (itemsClosedLock)
                 {
                     if (_tracing && _red != null && _red.CanWrite && !(bool)itemsClosed && !(bool)isClosed)
                     {
@@ -248,9 +253,9 @@ namespace Microsoft.MSEC.ZenLib
         /// <param name="message"></param>
         public static void Trace(String format, params object[] args)
         {
-            lock (isClosed)
+            lock (isClosedLock)
             {
-                lock (itemsClosed)
+                lock (itemsClosedLock)
                 {
                     if (_tracing && _red != null && _red.CanWrite && !(bool)itemsClosed && !(bool)isClosed)
                     {
@@ -284,9 +289,9 @@ namespace Microsoft.MSEC.ZenLib
         /// </summary>
         public static void OpenItems()
         {
-            lock (isClosed)
+            lock (isClosedLock)
             {
-                lock (itemsClosed)
+                lock (itemsClosedLock)
                 {
                     //if the stream has not been closed
                     if (_red != null && _red.CanWrite && !(bool)isClosed)
@@ -298,10 +303,9 @@ namespace Microsoft.MSEC.ZenLib
                             // tag.
                             Logger.OpenTag("items", _red);
                         }
-                    }
 
-                    // The flag is cleared even when no log is open.
-                    itemsClosed = false;
+                        itemsClosed = false;
+                    }
                 }
             }
         }
@@ -311,9 +315,9 @@ namespace Microsoft.MSEC.ZenLib
         /// </summary>
         public static void CloseItems()
         {
-            lock (isClosed)
+            lock (isClosedLock)
             {
-                lock (itemsClosed)
+                lock (itemsClosedLock)
                 {
                     //if the stream has not been closed
                     if (_red != null && _red.CanWrite && !(bool)isClosed)
@@ -338,7 +342,7 @@ namespace Microsoft.MSEC.ZenLib
         public static void Serialize(Object zenMessage)
         {
             //while closing CloseItems, closing RED stream and Initializing; only one thread is being used
-            lock (isClosed)
+            lock (isClosedLock)
             {
                 // When no log is open the object is silently dropped and no exception is thrown.
                 if (!(bool)isClosed)
@@ -361,13 +365,13 @@ namespace Microsoft.MSEC.ZenLib
         /// </summary>
         public static void Close()
         {
-            lock (isClosed)
+            lock (isClosedLock)
             {
                 // A second Close, or a Close with no log open, does nothing.
                 if (_red != null && _red.CanWrite && !(bool)isClosed)
                 {
                     //close items tag and write into log file
-                    lock (itemsClosed)
+                    lock (itemsClosedLock)
                     {
                         // An items element that is still open is closed before the root, so the
                         // file ends well-formed, and the next log opens its own.

@@ -227,7 +227,7 @@ namespace Microsoft.MSEC.ZenLib
                                     hasContent = true;
                                 }
 
-                                (instance as IExtensibleDataObject).ExtensionData.dictionary.Add(nodeName, nodeText);
+                                (instance as IExtensibleDataObject).ExtensionData.dictionary.TryAdd(nodeName, nodeText);
                             }
 
                             break;
@@ -402,7 +402,9 @@ namespace Microsoft.MSEC.ZenLib
                 }
             }
 
-            type = Type.GetType(instanceTypeName);
+            // The name comes from the file: it is looked up in this library and the contract assemblies only,
+            // and read only as a type of the member it replaces.
+            type = typeof(Reader).Assembly.GetType(instanceTypeName, false);
 
             if (type == null)
             {
@@ -415,7 +417,7 @@ namespace Microsoft.MSEC.ZenLib
                 type = GetType(instanceTypeName);
             }
 
-            if (type != null)
+            if (type != null && typeof(T).IsAssignableFrom(type))
             {
                 return (T)GetObject(reader, type);
             }
@@ -527,6 +529,12 @@ namespace Microsoft.MSEC.ZenLib
             {
                 unresolveTypeNames.Clear();
             }
+
+            // Reference items are cached for one read, so a later file gets its own.
+            lock (ReferenceCache)
+            {
+                ReferenceCache.Clear();
+            }
             
             try
             {
@@ -635,8 +643,7 @@ namespace Microsoft.MSEC.ZenLib
             List<string> contractAssemblies = new List<string>();
 
             // Obtain a directory listing and search for our RED assemblies
-            string path = Assembly.GetAssembly(typeof(RED)).CodeBase;
-            path = path.StartsWith("file:///") ? new Uri(path).LocalPath : Assembly.GetAssembly(typeof(RED)).Location;
+            string path = Assembly.GetAssembly(typeof(RED)).Location;
             ArrayList assembliesList = new ArrayList();
             assembliesList.AddRange(new FileInfo(path).Directory.GetFiles("*.dll", searchOption));
             assembliesList.AddRange(new FileInfo(path).Directory.GetFiles("*.exe", searchOption));
@@ -717,7 +724,7 @@ namespace Microsoft.MSEC.ZenLib
         {
             lock (ReferenceCache)
             {
-                ReferenceCache.Add(key, value);
+                ReferenceCache.TryAdd(key, value);
             }
         }
 
@@ -854,7 +861,7 @@ namespace Microsoft.MSEC.ZenLib
             public XmlReader GetXmlReader()
             {
                 T stream = _stream;
-                return XmlReader.Create((Stream)stream.Clone());
+                return XmlReader.Create((Stream)stream.Clone(), new XmlReaderSettings { CloseInput = true });
             }
         }
 
