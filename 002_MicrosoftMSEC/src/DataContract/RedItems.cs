@@ -586,11 +586,11 @@ namespace Microsoft.MSEC.DataContract
                     keys.Add(de.Key.ToString());
                 }
             }
-            int[] i1 = (int[])lengths.ToArray(typeof(int));
-            String[] s1 = (String[])keys.ToArray(typeof(String));
+            int[] valueLengths = (int[])lengths.ToArray(typeof(int));
+            String[] variableNames = (String[])keys.ToArray(typeof(String));
             // Array.Sort sorts ascending by value length. Walking backwards then applies the
             // longest paths first.
-            Array.Sort(i1, s1);
+            Array.Sort(valueLengths, variableNames);
 
             // Only Check keys are normalized. Targets, attack surface entries and logs are left
             // unchanged.
@@ -599,13 +599,13 @@ namespace Microsoft.MSEC.DataContract
                 Check check = item as Check;
                 if (check != null)
                 {
-                    for (int i = s1.Length - 1; i >= 0; i--)
+                    for (int i = variableNames.Length - 1; i >= 0; i--)
                     {
                         // We are replacing the strings case insesitively. Example:
                         // The data path might be c:\Windows
                         // The AllUsersProfile path might be C:\Windows\Profile
                         // We want the end result to be [SystemRoot]\Profile, but we need to handle case first.
-                        check.Key = ReplaceString(check.Key, environmentVariables[s1[i]].ToString(), String.Format(CultureInfo.InvariantCulture, "[{0}]", s1[i].ToString()));
+                        check.Key = ReplaceString(check.Key, environmentVariables[variableNames[i]].ToString(), String.Format(CultureInfo.InvariantCulture, "[{0}]", variableNames[i]));
                     }
                 }
             }

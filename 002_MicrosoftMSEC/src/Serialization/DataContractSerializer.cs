@@ -176,10 +176,10 @@ namespace Microsoft.MSEC.Serialization
                 // entries are written as CDATA elements named after their dictionary keys.
                 if (pi.PropertyType.Name == "ExtensionDataObject")
                 {
-                    ExtensionDataObject val = (ExtensionDataObject)pi.GetGetMethod().Invoke(graph, null);
-                    if (val != null)
+                    ExtensionDataObject extensionData = (ExtensionDataObject)pi.GetGetMethod().Invoke(graph, null);
+                    if (extensionData != null)
                     {
-                        foreach (KeyValuePair<string, object> entry in val.dictionary)
+                        foreach (KeyValuePair<string, object> entry in extensionData.dictionary)
                         {
                             writer.WriteStartElement(entry.Key);
                             // A null entry value would throw here.

@@ -259,10 +259,10 @@ namespace Microsoft.MSEC.ZenLib
                 DataContractAttribute[] attributes = (DataContractAttribute[])instance.GetType().GetCustomAttributes(typeof(DataContractAttribute), true);
                 if ((attributes.Length > 0) && (attributes[0].IsReference == true))
                 {
-                    object o = ((Item)instance).ExtensionData == null ? null : ((Item)instance).ExtensionData.dictionary["CyclicReference"];
-                    if ((o != null) && GlobalCyclicCacheContainsKey(o.ToString()))
+                    object cyclicReference = ((Item)instance).ExtensionData == null ? null : ((Item)instance).ExtensionData.dictionary["CyclicReference"];
+                    if ((cyclicReference != null) && GlobalCyclicCacheContainsKey(cyclicReference.ToString()))
                     {
-                        instance = GetGlobalCyclicCacheItem(o.ToString());
+                        instance = GetGlobalCyclicCacheItem(cyclicReference.ToString());
                     }
                     else
                     {
