@@ -65,14 +65,14 @@ namespace Microsoft.MSEC.BinScope.Plugins
 
 					// Try locating the load config - if there's no load config
 					// WACK SCCookieTest CAN'T run and can't produce a result
-					sp = ((SafePointer)((ImageDataDirectory)ioh.DirectoryEntries[10]).GetField(ImageDataDirectory.Fields.VirtualAddress));
+					sp = (SafePointer)ioh.DirectoryEntries[10].GetField(ImageDataDirectory.Fields.VirtualAddress);
 					if (sp.Address == 0)
                     {
 						additionalInfo.Add(CommonChecksResources.Information, "LOAD_CONFIG absent. Make sure you use dev11 equivalent linker. " + CommonChecksResources.WACKFailure);
                         return result;
                     }
 
-					loadConfigSize = (uint)((ImageDataDirectory)ioh.DirectoryEntries[10]).GetField(ImageDataDirectory.Fields.Size);
+					loadConfigSize = (uint)ioh.DirectoryEntries[10].GetField(ImageDataDirectory.Fields.Size);
 
 					// The load config is read through its RVA converted to a pointer into the
 					// mapped file.
