@@ -56,8 +56,8 @@ namespace Microsoft.MSEC.BinScope.Plugins
 				foreach (ObjectModule mod in di.ObjectModules)
 				{
 					// The match is on the suffix, ignoring case, so any library path ending in
-					// rsa32.lib or rsa32k.lib matches. The first match stops the scan and only one note is
-					// added.
+					// rsa32.lib or rsa32k.lib matches. The first match stops the scan and only one
+					// note is added.
 					if (mod.Lib.EndsWith("rsa32.lib", StringComparison.OrdinalIgnoreCase) || mod.Lib.EndsWith("rsa32k.lib", StringComparison.OrdinalIgnoreCase))
 					{
 						res = CheckResult.Fail;
